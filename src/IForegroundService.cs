@@ -1,0 +1,9 @@
+namespace CabClients;
+public interface IForegroundService
+{
+    void Start();
+
+    void Stop();
+
+    bool IsRunning();
+}

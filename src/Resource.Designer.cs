@@ -1,0 +1,9 @@
+namespace CabClients
+{
+    public class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+        public Resource()
+        {
+        }
+    }
+}
