@@ -111,7 +111,7 @@ namespace CabClients.AppLibs
             return Result;
         }
 
-        public static string StringFixChars(string s)
+        public static string StringFixChars(this string s)
         {
             string Result = "";
             try

@@ -15,6 +15,8 @@ public partial class InfoServicePopup : Popup {
     public InfoServicePopup(){
 
         InitializeComponent();
+        LblMsg = lblMsg;
+        ImgIcon = imgIcon;
 
     }
 

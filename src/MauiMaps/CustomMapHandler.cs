@@ -4,6 +4,7 @@ using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps.Handlers;
 using Microsoft.Maui.Maps;
 using Microsoft.Maui.Platform;
+using IMap = Microsoft.Maui.Maps.IMap;
 
 namespace MauiMaps;
 

@@ -1,0 +1,23 @@
+namespace CabClients.AppModel
+{
+    /// <summary>
+    /// Server settings of the office (zone) in use; MauiProgram.SetServer fills them from UrlOffices.
+    /// </summary>
+    public static class AppConfigModel
+    {
+        /// <summary>
+        /// Base URL of each office's server, by zone: 0 ALFA TEAM, 1 COLOMBIA-BAQ, 2 USA-NEW YORK.
+        /// </summary>
+        public static string[] UrlOffices { get; set; } = { "https://alfateam.example/", "https://baq.example/", "https://nyc.example/" };
+        public static short Index { get; set; }
+        public static string UrlApi { get; set; } = "https://alfateam.example/api/";
+        public static string UrlPhotosPassengers { get; set; } = "https://alfateam.example/photos/passengers/";
+    }
+
+    /// <summary>
+    /// Imported statically by the model files; the app's code lists live in the *Enum classes.
+    /// </summary>
+    public static class Enu
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace CabClients;
+
+public partial class MainPage : ContentPage
+{
+    public MainPage()
+    {
+        InitializeComponent();
+    }
+}

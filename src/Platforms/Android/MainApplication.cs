@@ -1,0 +1,16 @@
+using Microsoft.Maui;
+using Android.App;
+using Android.Runtime;
+
+namespace CabClients;
+
+[Application]
+public class MainApplication : MauiApplication
+{
+    public MainApplication(IntPtr handle, JniHandleOwnership ownership)
+        : base(handle, ownership)
+    {
+    }
+
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}

@@ -1,0 +1,9 @@
+namespace CabClients;
+
+public partial class ServicePage : ContentPage
+{
+    public ServicePage()
+    {
+        InitializeComponent();
+    }
+}
