@@ -227,13 +227,27 @@ namespace Microsoft.Maui
         }
     }
 
-    /// <summary>Android's activity: OnCreate asks the app for its window.</summary>
+    /// <summary>Android's activity: OnCreate asks the app for its window and shows it.</summary>
     public class MauiAppCompatActivity : Android.App.Activity
     {
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             var app = MauiApplication.Current;
-            app.Application.CreateWindow(new ActivationState(new MauiContext(app.Services)));
+            var context = new MauiContext(app.Services);
+            IWindow window = app.Application.CreateWindow(new ActivationState(context));
+            var handler = new WindowHandler();
+            handler.SetMauiContext(context);
+            window.Handler = handler;
+            window.Created();
+            window.Activated();
+        }
+
+        /// <summary>The window's handler: its MauiContext is what the window's pages find.</summary>
+        class WindowHandler : Microsoft.Maui.Handlers.ElementHandler<IWindow, object>
+        {
+            public WindowHandler() : base(new PropertyMapper<IWindow, WindowHandler>(ElementMapper)) { }
+
+            protected override object CreatePlatformElement() => new object();
         }
     }
 }
