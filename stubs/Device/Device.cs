@@ -32,7 +32,7 @@ namespace DeviceStandIn
             MauiProgram.SetServer(AppConfigModel.Index);
         }
 
-        public static void Main(string[] args)
+        public static void Run(string[] args)
         {
             string Arg(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
             string folder = Arg("--folder") ?? Path.Combine(Path.GetTempPath(), "cabclients-device");
@@ -211,12 +211,16 @@ namespace DeviceStandIn
             return result;
         }
 
-        /// <summary>Waits, as a person does, until the app is idle and its spinner is gone.</summary>
+        /// <summary>Waits, as a person does, until the app is idle and its spinner is gone or it asks something.</summary>
         public void Settle()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            do Ui.Settle();
-            while (Popup is CabClients.AppViews.SpinnerPopup && clock.ElapsedMilliseconds < 15000);
+            do
+            {
+                _ = Page;
+                Ui.Settle();
+            }
+            while (Popup is CabClients.AppViews.SpinnerPopup && Alert == null && clock.ElapsedMilliseconds < 15000);
         }
 
         string Gps(double lat, double lng)

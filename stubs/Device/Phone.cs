@@ -51,6 +51,23 @@ namespace DeviceStandIn
             typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
                 .Invoke(null, new object[] { (Func<bool>)(() => ui.IsMainThread), (Action<Action>)ui.Post });
             Microsoft.Maui.Dispatching.DispatcherProvider.SetCurrent(ui);
+            Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontSizes());
+        }
+
+        /// <summary>The sizes Android gives the named font sizes (Large, Medium...).</summary>
+        class FontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+        {
+            public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+            {
+                Microsoft.Maui.Controls.NamedSize.Micro => 10,
+                Microsoft.Maui.Controls.NamedSize.Small or Microsoft.Maui.Controls.NamedSize.Default => 14,
+                Microsoft.Maui.Controls.NamedSize.Medium => 17,
+                Microsoft.Maui.Controls.NamedSize.Large => 22,
+                Microsoft.Maui.Controls.NamedSize.Title => 24,
+                Microsoft.Maui.Controls.NamedSize.Header => 96,
+                Microsoft.Maui.Controls.NamedSize.Caption => 12,
+                _ => 16,
+            };
         }
 
         void SetService(Type type, string setter) =>

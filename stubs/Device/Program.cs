@@ -1,4 +1,4 @@
 // The device stand-in: see Device.cs. Usage:
 //   dotnet run --project stubs/Device [-- --server URL] [--folder DIR]
 // Without --server it starts the office server stand-in in this process first.
-DeviceStandIn.Device.Main(args);
+DeviceStandIn.Device.Run(args);

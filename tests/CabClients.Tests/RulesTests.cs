@@ -4,6 +4,7 @@ using CabClients.AppServices;
 
 namespace CabClients.Tests;
 
+[Collection("app")]
 public class RulesTests
 {
     [Fact]
