@@ -18,6 +18,8 @@ namespace CabClients.AppLogic
 
         public Task<string> Save() => data.Save(Model);
 
+        public Task<List<FeesByCarModel>> ReadByCar() => data.ReadByCar();
+
         /// <summary>
         /// When the server's fee version is newer than the stored one, fetches and stores the general
         /// fees, the fees by car type and the holidays; returns the text shown to the rider.

@@ -26,5 +26,16 @@ namespace CabClients.AppLogic
         }
 
         public Task<string> HttpCancelTrip(long pTripId) => data.HttpCancelTrip(pTripId);
+
+        public Task<string> HttpAskTrip() => data.HttpAskTrip();
+
+        public Task<string> HttpGetTrip(string pTripId) => data.HttpGetTrip(pTripId);
+
+        public Task<string> Save() => data.Save(Model);
+
+        /// <summary>
+        /// The stored trip with that id (or idInDriver); an empty trip when none is stored.
+        /// </summary>
+        public Task<AppTripModel> Read(string pId) => data.Read(pId);
     }
 }

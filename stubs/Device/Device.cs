@@ -18,7 +18,7 @@ namespace DeviceStandIn
     public class Device
     {
         const string Help = "commands: type NAME TEXT | tap NAME-or-TEXT | check TEXT | open FLYOUT-TITLE | back | ok | cancel"
-            + " | row N ACTION | gps LAT LNG | photo FILE | quit (an empty line shows the screen again)";
+            + " | row N ACTION-or-BUTTON | select N | gps LAT LNG | photo FILE | quit (an empty line shows the screen again)";
 
         public UiLoop Ui { get; } = new UiLoop();
         public Phone Phone { get; }
@@ -115,7 +115,7 @@ namespace DeviceStandIn
         static Dictionary<string, Element> Names(object owner) =>
             owner == null ? new Dictionary<string, Element>() :
             owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .Where(f => typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(owner) != null)
+                .Where(f => typeof(Element).IsAssignableFrom(f.FieldType) && !f.Name.StartsWith('<') && f.GetValue(owner) != null)
                 .ToDictionary(f => f.Name, f => (Element)f.GetValue(owner));
 
         static IEnumerable<Element> Tree(Element root) =>
@@ -147,16 +147,18 @@ namespace DeviceStandIn
             return "";
         });
 
-        public string Tap(string nameOrText) => Ui.Run(() =>
+        public string Tap(string nameOrText) => Ui.Run(() => Find(nameOrText) is Element e ? Tap(e) : "nothing to tap: " + nameOrText);
+
+        static string Tap(Element element)
         {
-            switch (Find(nameOrText))
+            switch (element)
             {
                 case Button b: b.SendClicked(); return "";
                 case ImageButton i: i.SendClicked(); return "";
                 case RadioButton r: r.IsChecked = true; return "";
-                default: return "nothing to tap: " + nameOrText;
+                default: return "nothing to tap: " + element;
             }
-        });
+        }
 
         public string Open(string title) => Ui.Run(() =>
         {
@@ -173,13 +175,27 @@ namespace DeviceStandIn
             (IReadOnlyList<Cell>)Tree(Page).OfType<ListView>().Select(l => ((ITemplatedItemsView<Cell>)l).TemplatedItems)
                 .FirstOrDefault()?.ToList() ?? Array.Empty<Cell>());
 
-        /// <summary>Runs a row's context action (as a long press on the row offers it).</summary>
+        /// <summary>Runs a row's context action (as a long press offers it) or taps a button in the row.</summary>
         public string RowAction(int row, string action) => Ui.Run(() =>
         {
-            MenuItem item = Rows.ElementAtOrDefault(row)?.ContextActions.FirstOrDefault(m => m.Text == action);
-            if (item == null)
+            Cell cell = Rows.ElementAtOrDefault(row);
+            MenuItem item = cell?.ContextActions.FirstOrDefault(m => m.Text == action);
+            if (item != null)
+                ((IMenuItemController)item).Activate();
+            else if (cell is ViewCell v && Tree(v.View).FirstOrDefault(e => TextOf(e) == action) is Element button)
+                return Tap(button);
+            else
                 return $"no action {action} on row {row}";
-            ((IMenuItemController)item).Activate();
+            return "";
+        });
+
+        /// <summary>Chooses a row of the page's list.</summary>
+        public string Select(int row) => Ui.Run(() =>
+        {
+            Cell cell = Rows.ElementAtOrDefault(row);
+            if (cell == null)
+                return "no row " + row;
+            Tree(Page).OfType<ListView>().First().SelectedItem = cell.BindingContext;
             return "";
         });
 
@@ -201,6 +217,7 @@ namespace DeviceStandIn
                     "ok" => Answer(true),
                     "cancel" => Answer(false),
                     "row" => RowAction(int.Parse(words[1]), Rest(2)),
+                    "select" => Select(int.Parse(words[1])),
                     "gps" => Gps(double.Parse(words[1]), double.Parse(words[2])),
                     "photo" => Photo(Rest(1)),
                     _ => Help,
@@ -217,6 +234,7 @@ namespace DeviceStandIn
             var clock = System.Diagnostics.Stopwatch.StartNew();
             do
             {
+                Ui.Settle();
                 _ = Page;
                 Ui.Settle();
             }
