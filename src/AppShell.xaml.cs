@@ -58,6 +58,7 @@ public partial class AppShell : Shell
                     {
                         await Gbl.User.Read();
                     }
+                    await Gbl.User.SaveFMCToken();
                 }
                 else
                 {

@@ -61,6 +61,7 @@ public partial class Login : ContentPage
             if (string.IsNullOrEmpty(strRsp))
             {
                 strLb = await Gbl.User.Save();
+                await Gbl.User.SaveFMCToken();
                 // Save returns a numeric string on success; only then are fee settings saved. Each
                 // later call overwrites strLb, so the final alert shows the CheckSvrVer result.
                 if (AppMod.IsNumeric(strLb))// Ok save.

@@ -3,6 +3,7 @@ using CabClients.AppModel;
 using CabClients.AppServices;
 using CabClients.AppViews;
 using CommunityToolkit.Maui.Views;
+using MauiMaps;
 using Plugin.Maui.Audio;
 
 namespace CabClients;
@@ -28,6 +29,14 @@ public partial class MainPage : ContentPage
         {
             location = await AppMod.GetLocation();
             txtPickup.Text = location.Address;
+            mapPickup.Pins.Clear();
+            mapPickup.Pins.Add(new CustomPin
+            {
+                Label = "Recoger",
+                Address = location.Address,
+                Location = new Location(location.Lat, location.Lng),
+                ImageSource = ImageSource.FromFile("pin_pickup.png"),
+            });
 
             Cars.CarsTypes.Clear();
             foreach (FeesByCarModel car in await Gbl.FeeParams.ReadByCar())

@@ -1,4 +1,8 @@
 using CabClients.AppModel;
+using MauiMaps;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls.Hosting;
+using Microsoft.Maui.Maps.Handlers;
 
 namespace CabClients;
 
@@ -7,7 +11,11 @@ public static class MauiProgram
     public static MauiApp CreateMauiApp()
     {
         var builder = MauiApp.CreateBuilder();
-        builder.UseMauiApp<App>();
+        builder.UseMauiApp<App>()
+            .UseMauiMaps()
+            .ConfigureMauiHandlers(handlers => handlers.AddHandler<Microsoft.Maui.Controls.Maps.Map, CustomMapHandler>());
+        // The map's pins are drawn by CustomMapHandler, with each CustomPin's own image.
+        MapHandler.Mapper.ModifyMapping(nameof(Microsoft.Maui.Maps.IMap.Pins), (handler, map, _) => CustomMapHandler.CustomMapPins(handler, map));
         return builder.Build();
     }
 

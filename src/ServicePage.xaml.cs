@@ -1,6 +1,7 @@
 using CabClients.AppModel;
 using CabClients.AppServices;
 using CabClients.AppViews;
+using CabClients.Platforms.Android.Services;
 using CommunityToolkit.Maui.Views;
 using Plugin.Maui.Audio;
 
@@ -16,7 +17,22 @@ public partial class ServicePage : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        FirebaseService.GotNotification += OnGotNotification;
         LoadTrip();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        FirebaseService.GotNotification -= OnGotNotification;
+    }
+
+    /// <summary>
+    /// A push about the trip arrived: read it again.
+    /// </summary>
+    void OnGotNotification(object sender, EventArgs e)
+    {
+        MainThread.BeginInvokeOnMainThread(LoadTrip);
     }
 
     async void ActionBtnRefresh(object sender, EventArgs args)

@@ -46,5 +46,10 @@ namespace CabClients.AppLogic
         public Task<string> SaveToServer() => data.SaveToServer(Model);
 
         public Task<string> ResetPwFromServer() => data.ResetPwFromServer();
+
+        /// <summary>
+        /// Sends the push token that FirebaseService stored to the server, for the logged rider.
+        /// </summary>
+        public Task<string> SaveFMCToken() => data.SaveFMCToken();
     }
 }

@@ -12,17 +12,22 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices.Sensors;
+using Microsoft.Maui.Maps.Handlers;
+using Microsoft.Maui.Platform;
+using AndroidX.Core.App;
+using CabClients.Platforms.Android.Services;
+using Firebase.Messaging;
 
 namespace DeviceStandIn
 {
     public class Device
     {
         const string Help = "commands: type NAME TEXT | tap NAME-or-TEXT | check TEXT | open FLYOUT-TITLE | back | ok | cancel"
-            + " | row N ACTION-or-BUTTON | select N | gps LAT LNG | photo FILE | quit (an empty line shows the screen again)";
+            + " | row N ACTION-or-BUTTON | select N | gps LAT LNG | photo FILE | token TEXT | push TITLE | BODY | KEY=VALUE ... | quit (an empty line shows the screen again)";
 
         public UiLoop Ui { get; } = new UiLoop();
         public Phone Phone { get; }
-        int soundsShown;
+        int soundsShown, notesShown;
 
         public Device(string folder, string serverUrl)
         {
@@ -71,7 +76,20 @@ namespace DeviceStandIn
         public Shell Shell => Ui.Run(() => Application.Current?.Windows.FirstOrDefault()?.Page as Shell);
         /// <summary>The page shown; a flyout page is made when first shown, as the platform does.</summary>
         public Page Page => Ui.Run(() =>
-            Shell?.CurrentPage ?? ((IShellContentController)Shell?.CurrentItem?.CurrentItem?.CurrentItem)?.GetOrCreateContent());
+        {
+            Page page = Shell?.CurrentPage ?? ((IShellContentController)Shell?.CurrentItem?.CurrentItem?.CurrentItem)?.GetOrCreateContent();
+            if (page != null)
+                GiveMapsHandlers(page);
+            return page;
+        });
+
+        /// <summary>A map shown gets its handler through the app's MauiContext, as the platform gives it.</summary>
+        void GiveMapsHandlers(Page page)
+        {
+            IMauiContext context = ((IElement)Application.Current.Windows[0]).Handler?.MauiContext;
+            foreach (var map in Tree(page).OfType<Microsoft.Maui.Controls.Maps.Map>().Where(m => m.Handler == null))
+                map.ToHandler(context);
+        }
         public Popup Popup { get { lock (Popup.Open) return Popup.Open.LastOrDefault(); } }
 
         /// <summary>The alert waiting for an answer on any page of the app, or null.</summary>
@@ -220,6 +238,8 @@ namespace DeviceStandIn
                     "select" => Select(int.Parse(words[1])),
                     "gps" => Gps(double.Parse(words[1]), double.Parse(words[2])),
                     "photo" => Photo(Rest(1)),
+                    "token" => Firebase(service => service.OnNewToken(Rest(1))),
+                    "push" => Push(Rest(1)),
                     _ => Help,
                 };
             }
@@ -239,6 +259,22 @@ namespace DeviceStandIn
                 Ui.Settle();
             }
             while (Popup is CabClients.AppViews.SpinnerPopup && Alert == null && clock.ElapsedMilliseconds < 15000);
+        }
+
+        /// <summary>Delivers to the app's FirebaseService, on a thread of its own as Firebase does.</summary>
+        static string Firebase(Action<FirebaseService> deliver)
+        {
+            Task.Run(() => deliver(new FirebaseService())).Wait();
+            return "";
+        }
+
+        /// <summary>Delivers a message "TITLE | BODY | KEY=VALUE ...".</summary>
+        static string Push(string text)
+        {
+            string[] parts = text.Split('|');
+            var data = parts.Skip(2).SelectMany(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                .Select(pair => pair.Split('=', 2)).ToDictionary(pair => pair[0], pair => pair.ElementAtOrDefault(1) ?? "");
+            return Firebase(service => service.OnMessageReceived(new RemoteMessage(parts[0].Trim(), parts.ElementAtOrDefault(1)?.Trim(), data)));
         }
 
         string Gps(double lat, double lng)
@@ -270,6 +306,11 @@ namespace DeviceStandIn
                 foreach (string sound in Plugin.Maui.Audio.AudioManager.Played.Skip(soundsShown))
                     text.AppendLine("(sound " + sound + ")");
             soundsShown = Plugin.Maui.Audio.AudioManager.Played.Count;
+            lock (NotificationManagerCompat.Posted)
+                foreach (var (id, note) in NotificationManagerCompat.Posted.Skip(notesShown))
+                    text.AppendLine($"(notification {id}: {note.Title} - {note.Text}, opens {note.ContentIntent?.Intent.Component?.Name}"
+                        + string.Concat(note.ContentIntent?.Intent.Extras.Select(e => $" {e.Key}={e.Value}") ?? []) + ")");
+            notesShown = NotificationManagerCompat.Posted.Count;
             AlertArguments alert = PendingAlert()?.Args;
             if (alert != null)
                 text.AppendLine($"**** ALERT {alert.Title}: {alert.Message} " + (alert.Accept == null ? $"[ok: {alert.Cancel}]" : $"[ok: {alert.Accept}] [cancel: {alert.Cancel}]"));
@@ -290,6 +331,10 @@ namespace DeviceStandIn
                     case ImageButton ib: text.AppendLine($"  imagebutton {name}: [{TextOf(ib)}]"); break;
                     case RadioButton r: text.AppendLine($"  radio ({r.Content})" + (r.IsChecked ? " [x]" : " [ ]")); break;
                     case ListView: DescribeRows(text); break;
+                    case Microsoft.Maui.Controls.Maps.Map m when m.Handler is IMapHandler h:
+                        foreach (var marker in h.Map.Markers.ToList())
+                            text.AppendLine($"  marker {marker.Title} at {marker.Position?.Latitude}, {marker.Position?.Longitude} icon {marker.Icon?.Bitmap.Name}");
+                        break;
                 }
             }
         }

@@ -1,6 +1,8 @@
 using System.Text.Json.Nodes;
 using CabClients.AppModel;
 using CabClients.AppViews;
+using AndroidX.Core.App;
+using Microsoft.Maui.Maps.Handlers;
 using Plugin.Maui.Audio;
 using Device = DeviceStandIn.Device;
 
@@ -99,5 +101,44 @@ public class ScreenTests(AppFixture app)
         app.WaitFor(() => D.Popup is InfoServicePopup);
         Assert.Equal("CANCELED", (string)ServerTrip(702)["Status"]);
         Assert.Equal("Servicio cancelado.", ((InfoServicePopup)D.Popup).LblMsg.Text);
+    }
+
+    [Fact]
+    public void NewPushTokenReachesTheServerAfterLogin()
+    {
+        app.Launch();
+        app.Do("token tok-9", "type txtEmail ana@correo.com", "type txtPw 1234", "tap btnStart", "ok");
+        app.WaitFor(() => app.Office.Data(data => (string)data["Users"][0]["App_FCM_Token"]) == "tok-9");
+    }
+
+    [Fact]
+    public void PushMessagePostsTheNotificationAndRefreshesMiTaxi()
+    {
+        MiTaxiWith(703);
+        app.Office.Data(data =>
+        {
+            data["Trips"].AsArray().Single(t => (long)t["id"] == 703)["AppStatus"] = "ONPICKUP";
+            return true;
+        });
+        NotificationManagerCompat.Posted.Clear();
+        app.Do("push Su taxi | Va en camino | TripId=703");
+        app.WaitFor(() => D.Popup is InfoServicePopup popup && popup.LblMsg.Text == "Su taxi va en camino.");
+        var (id, note) = Assert.Single(NotificationManagerCompat.Posted);
+        Assert.Equal((MainActivity.NotificationID, MainActivity.Channel_ID, "Su taxi", "Va en camino"), (id, note.ChannelId, note.Title, note.Text));
+        Assert.Equal(typeof(MainActivity), note.ContentIntent.Intent.Component);
+        Assert.Equal("703", note.ContentIntent.Intent.Extras["TripId"]);
+    }
+
+    [Fact]
+    public async Task PickupPinBecomesOneMarkerWithItsImage()
+    {
+        await Home();
+        Android.Gms.Maps.GoogleMap Map() => D.Ui.Run(() => ((IMapHandler)D.Page.FindByName<Microsoft.Maui.Controls.Maps.Map>("mapPickup").Handler).Map);
+        app.WaitFor(() => Map().Markers.Count == 1);
+        Assert.Equal("pin_pickup.png", Map().Markers[0].Icon.Bitmap.Name);
+
+        app.Do("gps 11.5 -75.25", "open Mi Taxi", "open Home");
+        app.WaitFor(() => Map().Markers.Count == 1 && Map().Markers[0].Position.Latitude == 11.5);
+        Assert.Equal(-75.25, Map().Markers[0].Position.Longitude);
     }
 }
