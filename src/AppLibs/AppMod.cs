@@ -193,7 +193,7 @@ namespace CabClients.AppLibs
                 lat1 = lat1.Replace(",",".").Replace(";",",");
                 string lat2 = Dest.StartLocation.Lat.ToString() + ";" + Dest.StartLocation.Lng.ToString() ;
                 lat2 = lat2.Replace(",", ".").Replace(";", ",");
-                string key = "YOUR_GOOGLE_MAPS_API_KEY";
+                string key = Constants.GoogleMapsApiKey;
                 String Params = "?mode=" + mode
                     + "&origin=" + lat1
                     + "&destination=" + lat2
@@ -201,7 +201,7 @@ namespace CabClients.AppLibs
                 // A missing or unexpected member on the dynamic result throws at runtime. The
                 // catch below then returns whatever was filled in so far.
                 dynamic x = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await HttpHelper.HttpGetRequest(
-                    "https://maps.googleapis.com/maps/api/",
+                    AppConfigModel.UrlDirections,
                     "directions/json",
                     Params));
 

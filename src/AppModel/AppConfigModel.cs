@@ -12,6 +12,10 @@ namespace CabClients.AppModel
         public static short Index { get; set; }
         public static string UrlApi { get; set; } = "https://alfateam.example/api/";
         public static string UrlPhotosPassengers { get; set; } = "https://alfateam.example/photos/passengers/";
+        /// <summary>
+        /// Base URL of the directions service that AppMod.GetDirections asks.
+        /// </summary>
+        public static string UrlDirections { get; set; } = "https://maps.googleapis.com/maps/api/";
     }
 
     /// <summary>

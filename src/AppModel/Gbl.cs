@@ -124,11 +124,11 @@ namespace CabClients.AppModel
             {
                 string filePath = System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, "ObtevanLog.txt");
 
-                using (FileStream outputStream = System.IO.File.OpenWrite(filePath))
+                using (FileStream outputStream = new FileStream(filePath, FileMode.Append))
                     {
                     using (StreamWriter streamWriter = new StreamWriter(outputStream))
                     {
-                    await streamWriter.WriteAsync(Msg);
+                    await streamWriter.WriteLineAsync(Msg);
                     _ =  await Task.Run (() => {return true;});
                     }
                 }

@@ -34,6 +34,7 @@ namespace DeviceStandIn
             Phone = new Phone(folder);
             Phone.Install(Ui);
             AppConfigModel.UrlOffices = new[] { 0, 1, 2 }.Select(i => $"{serverUrl.TrimEnd('/')}/office{i}/").ToArray();
+            AppConfigModel.UrlDirections = serverUrl.TrimEnd('/') + "/";
             MauiProgram.SetServer(AppConfigModel.Index);
         }
 

@@ -2,7 +2,9 @@
 // work on its own data: users, passwords and tokens, trips, photos and an error log live in
 // DATA/data.json (made from seed-data.json; a person may edit it, e.g. a trip's Status stands in
 // for dispatch and drivers), the fee tables of each office come from fees.json, and mail is
-// printed to the console. Each office's base URL is /office{N}/ on this server.
+// printed to the console. Each office's base URL is /office{N}/ on this server. It also answers
+// directions/json: a straight route between the two points, its great-circle length driven at
+// a city speed of 25 km/h.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -243,6 +245,24 @@ namespace OfficeStandIn
 
             MapUser(app, "Fees/GetFeesHolydays", (data, user, form, office, request) =>
                 Reply(true, fees[office.ToString()]["Holidays"].DeepClone()));
+
+            app.MapGet("/directions/json", (string origin, string destination) =>
+            {
+                double[] a = origin.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                double[] b = destination.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                double Rad(double degrees) => degrees * Math.PI / 180;
+                double h = Math.Pow(Math.Sin(Rad(b[0] - a[0]) / 2), 2) + Math.Cos(Rad(a[0])) * Math.Cos(Rad(b[0])) * Math.Pow(Math.Sin(Rad(b[1] - a[1]) / 2), 2);
+                long meters = (long)Math.Round(2 * 6371000 * Math.Asin(Math.Sqrt(h)));
+                long seconds = (long)Math.Round(meters / (25 / 3.6));
+                JsonObject Point(double[] p) => new JsonObject { ["lat"] = p[0], ["lng"] = p[1] };
+                var leg = new JsonObject
+                {
+                    ["distance"] = new JsonObject { ["text"] = $"{meters / 1000.0:0.0} km", ["value"] = meters },
+                    ["duration"] = new JsonObject { ["text"] = $"{Math.Max(1, seconds / 60)} min", ["value"] = seconds },
+                    ["steps"] = new JsonArray(new JsonObject { ["start_location"] = Point(a), ["end_location"] = Point(b) }),
+                };
+                return Results.Text(new JsonObject { ["routes"] = new JsonArray(new JsonObject { ["legs"] = new JsonArray(leg) }), ["status"] = "OK" }.ToJsonString(), "application/json");
+            });
 
             app.MapPost("/office{office:int}/api/Client/LogError", async (HttpRequest request) =>
             {
