@@ -127,13 +127,15 @@ public class AppFeesData
 
     /// <summary>
     /// pIn is pasted into the SQL as a comma-separated list of kept types. Every row whose type is
-    /// not listed is deleted, and an empty pIn makes the statement invalid so nothing is removed.
+    /// not listed is deleted; an empty pIn removes nothing (SQLite would read NOT IN () as all).
     /// </summary>
     public async Task<string> DeleteByCar(string pIn)
     {
         string result = "";
         try
         {
+            if (string.IsNullOrEmpty(pIn))
+                return "0";
             string SQL = "DELETE FROM FeesByCar WHERE VehicleType NOT IN (" + pIn + ")";
             result = (await sqlite.db.ExecuteAsync(SQL)).ToString();
         }
@@ -195,6 +197,8 @@ public class AppFeesData
         string result = "";
         try
         {
+            if (string.IsNullOrEmpty(pIn))
+                return "0";
             string SQL = "DELETE FROM FeesHolydays WHERE Holiday NOT IN (" + pIn + ")";
             result = (await sqlite.db.ExecuteAsync(SQL)).ToString();
         }

@@ -22,7 +22,7 @@ public class MainActivity : MauiAppCompatActivity
 
     void CreateNotificationChannel()
     {
-        var channel = new NotificationChannel(Channel_ID, "Obtevan", NotificationImportance.High);
+        var channel = new NotificationChannel(Channel_ID, "Servicios", NotificationImportance.High);
         NotificationManagerCompat.From(this).CreateNotificationChannel(channel);
     }
 }
