@@ -10,10 +10,12 @@ public class MendTests(AppFixture app)
     [Fact]
     public void FileLogKeepsEveryMessageOnALineOfItsOwn()
     {
-        string log = Path.Combine(FileSystem.Current.AppDataDirectory, "ObtevanLog.txt");
-        File.Delete(log);
+        string[] LogFiles() => Directory.GetFiles(FileSystem.Current.AppDataDirectory, "*Log.txt");
+        foreach (string old in LogFiles())
+            File.Delete(old);
         Gbl.FileLogError("AppTripData.Save: un mensaje de error bastante largo");
-        app.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("largo"));
+        app.WaitFor(() => LogFiles() is [string found] && File.ReadAllText(found).Contains("largo"));
+        string log = LogFiles()[0];
         Gbl.FileLogError("corto");
         app.WaitFor(() => File.ReadAllText(log).Contains("corto"));
         Assert.Equal(new[] { "AppTripData.Save: un mensaje de error bastante largo", "corto" }, File.ReadAllLines(log));

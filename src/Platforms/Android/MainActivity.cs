@@ -11,7 +11,7 @@ public class MainActivity : MauiAppCompatActivity
     /// <summary>
     /// Channel of the trip notifications that FirebaseService posts.
     /// </summary>
-    public const string Channel_ID = "obtevan_trips";
+    public const string Channel_ID = "trips";
     public const int NotificationID = 100;
 
     protected override void OnCreate(Bundle savedInstanceState)
