@@ -4,9 +4,25 @@ using CabClients.AppModel;
 namespace CabClients.Tests;
 
 [Collection("app")]
-public class AppDataTests(AppFixture app)
+public class AppDataTests
 {
+    readonly AppFixture app;
     readonly SQLite.SQLiteAsyncConnection db = new SQLiteHelper().db;
+
+    /// <summary>Each test starts from the tables that the app creates when it starts (Trips last), with nobody logged in.</summary>
+    public AppDataTests(AppFixture app)
+    {
+        this.app = app;
+        app.Launch();
+        app.WaitFor(() => app.Device.Page is Login && db.GetTableInfoAsync("Trips").Result.Count > 0);
+    }
+
+    /// <summary>Waits for the condition; a poll that lands while the upkeep has a table dropped counts as not yet.</summary>
+    void WaitThroughUpkeep(Func<bool> condition) => app.WaitFor(() =>
+    {
+        try { return condition(); }
+        catch (AggregateException e) when (e.InnerException.Message.StartsWith("no such table")) { return false; }
+    });
 
     [Fact]
     public async Task UsersAndFeesKeepOneRow()
@@ -96,11 +112,11 @@ public class AppDataTests(AppFixture app)
 
         await db.ExecuteAsync("UPDATE Trips SET Sync = 1");
         new SQLiteHelper().CleanDBData();
-        app.WaitFor(() => app.Rows<AppTripModel>().Count == 0 && app.Rows<AppMessageModel>().Count == 0);
+        WaitThroughUpkeep(() => app.Rows<AppTripModel>().Count == 0 && app.Rows<AppMessageModel>().Count == 0);
 
         await db.InsertAsync(new AppTripModel { id = 991, Sync = false });
         new SQLiteHelper().RecreateDBData();
-        app.WaitFor(() => app.Rows<AppTripModel>().Count == 0);
+        WaitThroughUpkeep(() => app.Rows<AppTripModel>().Count == 0);
         Assert.Equal("ANA", app.Rows<AppUserModel>().Single().Name);
     }
 }
