@@ -52,6 +52,9 @@ public sealed class AppFixture : IDisposable
         MauiProgram.SetServer(0);
         Device.Start();
         WaitFor(() => Device.Page != null);
+        // With no rider stored, AppShell's start-up check pushes Login later, on its own thread.
+        if (stored == null)
+            WaitFor(() => Device.Page is Login);
     }
 
     /// <summary>Starts the app with the server's seed rider stored, on the given office.</summary>
