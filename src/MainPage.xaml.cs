@@ -102,7 +102,11 @@ public partial class MainPage : ContentPage
                 await Gbl.Trip.Save();
             }
             else
+            {
                 msg = JsonHelper.IsJsonResponse(resp) ? await JsonHelper.GetKeyValue(resp, "data") : resp;
+                if (string.IsNullOrEmpty(msg))
+                    msg = "Intente de nuevo o llame al callcenter.";
+            }
         }
         catch (Exception ex)
         {

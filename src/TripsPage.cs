@@ -90,7 +90,7 @@ public partial class TripsPage : ContentPage
     }
     /// <summary>
     /// Runs as async void, so callers never wait for it; each call clears and refills the shared
-    /// Trips list, and overlapping calls can interleave.
+    /// Trips list once its fetch is back.
     /// </summary>
     private async void LoadList()
     {
@@ -100,11 +100,10 @@ public partial class TripsPage : ContentPage
         {
             this.ShowPopup(loadingPopup);
 
-            // Clear before fetching so the list never mixes old and new rows; on a failed fetch it
-            // stays empty.
-            List.Trips.Clear();
-
             await Gbl.Trip.HttpGetTripsList();
+            // Cleared after the fetch, right before refilling, so overlapping loads never add their
+            // rows twice; a failed fetch leaves an empty ModelList.
+            List.Trips.Clear();
             // An empty result still gets one placeholder row so the list shows a status instead of
             // nothing.
             if (Gbl.Trip.ModelList.Count > 0)

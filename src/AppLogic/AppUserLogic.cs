@@ -29,11 +29,10 @@ namespace CabClients.AppLogic
                 Model = user;
                 return "";
             }
-            if (JsonHelper.IsJsonResponse(data.LastJsonResp))
-                return await JsonHelper.GetKeyValue(data.LastJsonResp, "data");
-            if (string.IsNullOrEmpty(data.LastJsonResp))
+            string msg = JsonHelper.IsJsonResponse(data.LastJsonResp) ? await JsonHelper.GetKeyValue(data.LastJsonResp, "data") : data.LastJsonResp;
+            if (string.IsNullOrEmpty(msg))
                 return "Intente de nuevo o llame al callcenter.";
-            return data.LastJsonResp;
+            return msg;
         }
 
         public async Task Read()

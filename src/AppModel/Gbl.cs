@@ -94,9 +94,9 @@ namespace CabClients.AppModel
                 if (User.Model.Id > 0) { await User.Read();}
                 return EncryptString( User.Model.Email + ";" + User.Model.Password   + ";"  + DateTime.Now.DayOfYear);
             }
-            catch (Exception pExc)
+            catch (Exception)
             {
-                return pExc.Message;
+                return string.Empty;
             }
         }
 

@@ -80,7 +80,7 @@ namespace CabClients.AppServices
                 if(!string.IsNullOrEmpty(pJson))
                 {
                     JObject obj = JObject.Parse(pJson);
-                    // A missing key gives null here, which throws and returns the error message.
+                    // A missing key gives null here, which throws and returns an empty value.
                     resp = obj.GetValue(pKeyName).ToString();
                 }    
                 return await Task.Run(() =>
@@ -88,11 +88,10 @@ namespace CabClients.AppServices
                     return resp;
                 });
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // On failure the exception message is returned as the value, so callers cannot
-                // tell it apart from real data.
-                return ex.Message;
+                // On failure the value is empty, as for an empty reply.
+                return string.Empty;
             }
         }
         //------------------------------------------------

@@ -60,6 +60,7 @@ public class CustomMapHandler : MapHandler
 
         if (_markers == null)
             _markers = new List<Marker>();
+        List<Marker> markers = _markers;
 
         foreach (var pin in mapPins)
         {
@@ -76,6 +77,9 @@ public class CustomMapHandler : MapHandler
                     // plain ones and in a different order than map.Pins.
                     customPin.ImageSource.LoadImage(MauiContext, result =>
                     {
+                        // A rebuild since this load began has its own markers; this one is dropped.
+                        if (markers != _markers)
+                            return;
                         if (result?.Value is Android.Graphics.Drawables.BitmapDrawable bmp)
                         {
                             markerOption.SetIcon(BitmapDescriptorFactory.FromBitmap(bmp.Bitmap));

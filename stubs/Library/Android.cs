@@ -77,7 +77,7 @@ namespace Android.App
     public class Service : Context { }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000, Immutable = 0x4000000 }
+    public enum PendingIntentFlags { OneShot = 0x40000000, Immutable = 0x4000000, UpdateCurrent = 0x8000000 }
 
     public enum NotificationPriority { Default = 0, High = 1, Max = 2 }
 
@@ -88,8 +88,23 @@ namespace Android.App
         public Intent Intent { get; private set; }
         public PendingIntentFlags Flags { get; private set; }
 
+        static readonly Dictionary<(int, Type), PendingIntent> made = new Dictionary<(int, Type), PendingIntent>();
+
+        /// <summary>
+        /// As on Android, one made before for the same request code and activity is handed back,
+        /// with its old extras unless UpdateCurrent is asked for.
+        /// </summary>
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent { Intent = intent, Flags = flags };
+        {
+            lock (made)
+            {
+                if (!made.TryGetValue((requestCode, intent.Component), out PendingIntent pending))
+                    made[(requestCode, intent.Component)] = pending = new PendingIntent { Intent = intent, Flags = flags };
+                else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                    pending.Intent = intent;
+                return pending;
+            }
+        }
     }
 
     public class NotificationChannel

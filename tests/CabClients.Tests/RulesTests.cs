@@ -24,7 +24,8 @@ public class RulesTests
         Assert.True(await JsonHelper.GetSuccessValue(ok));
 
         Assert.Equal("Clave errada", await JsonHelper.GetKeyValue(refused, "data"));
-        Assert.NotEqual("", await JsonHelper.GetKeyValue(refused, "missing"));
+        Assert.Equal("", await JsonHelper.GetKeyValue(refused, "missing"));
+        Assert.Equal("", await JsonHelper.GetKeyValue("not json", "data"));
 
         var user = (AppUserModel)JsonHelper.GetObjectByPath(new AppUserModel(), ok, "data");
         Assert.Equal(7, user.Id);

@@ -127,6 +127,10 @@ public class ScreenTests(AppFixture app)
         Assert.Equal((MainActivity.NotificationID, MainActivity.Channel_ID, "Su taxi", "Va en camino"), (id, note.ChannelId, note.Title, note.Text));
         Assert.Equal(typeof(MainActivity), note.ContentIntent.Intent.Component);
         Assert.Equal("703", note.ContentIntent.Intent.Extras["TripId"]);
+
+        // A second message while the first is still untapped: tapping it opens the new one.
+        app.Do("push Su taxi | Llegó | TripId=704");
+        Assert.Equal("704", NotificationManagerCompat.Posted[^1].Notification.ContentIntent.Intent.Extras["TripId"]);
     }
 
     [Fact]

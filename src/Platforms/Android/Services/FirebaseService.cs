@@ -79,11 +79,12 @@ namespace CabClients.Platforms.Android.Services
             {
                 base.OnMessageReceived(message);
 
-                // GetNotification is null for data-only messages; the dereference then throws and
-                // is logged, so neither the notification nor the event fires.
+                // GetNotification is null for data-only messages; they post no notification but
+                // still raise the event.
                 RemoteMessage.Notification objNoti = message.GetNotification();
 
-                SendNotification(objNoti.Body, objNoti.Title, message.Data);
+                if (objNoti != null)
+                    SendNotification(objNoti.Body, objNoti.Title, message.Data);
                 ManageMessage(message);
             }
             catch (Exception ex)
@@ -113,8 +114,8 @@ namespace CabClients.Platforms.Android.Services
                 }
 
                 // The fixed request code and notification ID mean each new message replaces the
-                // previous notification and its intent.
-                var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NotificationID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+                // previous notification and its intent; UpdateCurrent puts the new extras in it.
+                var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NotificationID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
 
                 var notificationBuilder = new NotificationCompat.Builder(this, MainActivity.Channel_ID)
                     .SetContentTitle(title)
