@@ -145,7 +145,7 @@ public partial class ProfilePage : ContentPage
                 {
                     btnSave.IsEnabled = false;
                     AppUserModel x = new AppUserModel();
-                    x.IDNumber = txtCC.Text.Trim().ToUpper(); ;
+                    x.IDNumber = txtCC.Text.Trim().ToUpper();
                     x.FirstName = txtFirstName.Text.Trim().ToUpper();
                     x.LastName = txtLastName.Text.Trim().ToUpper();
                     x.Address1 = txtAddress.Text.Trim().ToUpper();

@@ -27,8 +27,7 @@ namespace CabClients.AppLibs
             object Result;
             try
             {
-                object? obj = JsonConvert.DeserializeObject(strJson, mType);
-                Result = obj;
+                Result = JsonConvert.DeserializeObject(strJson, mType);
             }
             catch (Exception e)
             {
@@ -60,11 +59,8 @@ namespace CabClients.AppLibs
         {
             try
             {
-                object ObjSource = pObjSrc;
-                PropertyInfo[] SourceProperties = ObjSource.GetType().GetProperties();
-
-                object ObjDest = pObjDest;
-                PropertyInfo[] DestProperties = ObjDest.GetType().GetProperties();
+                PropertyInfo[] SourceProperties = pObjSrc.GetType().GetProperties();
+                PropertyInfo[] DestProperties = pObjDest.GetType().GetProperties();
 
                 foreach (PropertyInfo srcProp in SourceProperties)
                 {
@@ -78,7 +74,7 @@ namespace CabClients.AppLibs
                             {
                                 // A property that cannot be read or written is logged and skipped,
                                 // so the copy continues with the remaining properties.
-                                destProp.SetValue(ObjDest, srcProp.GetValue(ObjSource, null), null);
+                                destProp.SetValue(pObjDest, srcProp.GetValue(pObjSrc, null), null);
                             }
                             catch (Exception ex)
                             {

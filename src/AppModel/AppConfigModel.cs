@@ -17,11 +17,4 @@ namespace CabClients.AppModel
         /// </summary>
         public static string UrlDirections { get; set; } = "https://maps.googleapis.com/maps/api/";
     }
-
-    /// <summary>
-    /// Imported statically by the model files; the app's code lists live in the *Enum classes.
-    /// </summary>
-    public static class Enu
-    {
-    }
 }

@@ -6,8 +6,6 @@ using Microsoft.VisualBasic;
 using Newtonsoft.Json;
 using SQLite;
 
-using static CabClients.AppModel.Enu;
-
 namespace CabClients.AppModel
 {
     [Serializable]

@@ -11,7 +11,6 @@ using Microsoft.Maui.Networking;
 using Microsoft.VisualBasic;
 using CabClients.AppLogic;
 using CabClients.AppServices;
-using static CabClients.AppModel.Enu;
 
 namespace CabClients.AppModel
 {
@@ -39,9 +38,9 @@ namespace CabClients.AppModel
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainInput);
                         }
@@ -70,9 +69,9 @@ namespace CabClients.AppModel
 
                     using (MemoryStream memoryStream = new MemoryStream(byteArrCipherText))
                     {
-                        using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                        using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                         {
-                            using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                            using (StreamReader streamReader = new StreamReader(cryptoStream))
                             {
                                 return streamReader.ReadToEnd();
                             }

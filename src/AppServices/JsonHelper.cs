@@ -103,8 +103,7 @@ namespace CabClients.AppServices
                 // pKeyName is a JSONPath such as "data.user"; no match gives null and the method
                 // returns null.
                 var data_v = json.SelectToken(pKeyName);
-                var obj = Newtonsoft.Json.JsonConvert.DeserializeObject(data_v.ToString(), pObj.GetType());
-                return obj;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject(data_v.ToString(), pObj.GetType());
             }
             catch (Exception)
             {
