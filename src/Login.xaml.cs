@@ -49,7 +49,7 @@ public partial class Login : ContentPage
             btnStart.IsEnabled = false;
 
             var player = AudioManager.Current;
-            var stream = await FileSystem.OpenAppPackageFileAsync("click_double.wav");
+            var stream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             // If the sound file cannot be opened, the catch runs and the login call is skipped.
             player.CreatePlayer(stream).Play();            
 
@@ -106,7 +106,7 @@ public partial class Login : ContentPage
             btnForget.IsEnabled = false;
 
             var player = AudioManager.Current;
-            var stream = await FileSystem.OpenAppPackageFileAsync("click_double.wav");
+            var stream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             player.CreatePlayer(stream).Play();
 
             Gbl.User.Model.Email = txtEmail.Text.Trim();

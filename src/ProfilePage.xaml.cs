@@ -79,7 +79,7 @@ public partial class ProfilePage : ContentPage
         {
             //Play Sound button click
             IAudioManager audioManager = AudioManager.Current;
-            var audioStream = await FileSystem.OpenAppPackageFileAsync("click_double.wav");
+            var audioStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var player = audioManager.CreatePlayer(audioStream);
             player.Play();
 

@@ -72,7 +72,7 @@ public partial class TripsPage : ContentPage
             // The click sound plays before the reload starts and is not awaited, so it overlaps
             // the fetch.
             IAudioManager audioManager = AudioManager.Current;
-            Stream audioStream = await FileSystem.OpenAppPackageFileAsync("click_double.wav");
+            Stream audioStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             IAudioPlayer player = audioManager.CreatePlayer(audioStream);
             player.Play();
 

@@ -35,7 +35,7 @@ public partial class ConfirmPopup : Popup {
             var audioManager = AudioManager.Current;
             // Reads the packaged click sound on every press; if that throws, the popup is not
             // closed.
-            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("click_double.wav"));
+            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click));
             player.Play();
 
             // Passes false as the popup result so the caller sees the rider declined.
@@ -55,7 +55,7 @@ public partial class ConfirmPopup : Popup {
 
             // Sound
             var audioManager = AudioManager.Current;
-            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("click_double.wav"));
+            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click));
             player.Play();          
 
 

@@ -1,3 +1,4 @@
+using CabClients.AppModel;
 using CommunityToolkit.Maui.Views;
 using Plugin.Maui.Audio;
 
@@ -26,7 +27,7 @@ public partial class InfoServicePopup : Popup {
 
             // Sound
             var audioManager = AudioManager.Current;
-            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("click_double.wav"));
+            var player = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click));
             player.Play();           
 
             await Task.Run(() => { return true; });         

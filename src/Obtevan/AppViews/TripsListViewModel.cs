@@ -33,7 +33,7 @@ namespace Obtevan.AppViews
                 try
                 {
                     var audioManager = AudioManager.Current;
-                    var stream = await FileSystem.OpenAppPackageFileAsync("click_double.wav");
+                    var stream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
                     var player = audioManager.CreatePlayer(stream);
                     player.Play();
 
