@@ -12,8 +12,8 @@ namespace CabClients
 
                 // Tables are created before the shell is shown so pages can use storage
                 // immediately; if this throws, MainPage is never set.
-                var sQLiteHelper = new SQLiteHelper();
-                sQLiteHelper.CreateTables();
+                var sqliteHelper = new SQLiteHelper();
+                sqliteHelper.CreateTables();
 
                 MainPage = new AppShell();
             }

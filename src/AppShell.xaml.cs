@@ -37,13 +37,13 @@ public partial class AppShell : Shell
     /// </summary>
     async private void CheckLog()
     {
-        bool sw = false;
+        bool showLogin = false;
         try
         {
             await MauiProgram.CacheDeleteAll();
             if (!await Gbl.User.IsLogged())
             {
-                sw = true;
+                showLogin = true;
             }
             else
             {
@@ -58,16 +58,16 @@ public partial class AppShell : Shell
                     {
                         await Gbl.User.Read();
                     }
-                    await Gbl.User.SaveFMCToken();
+                    await Gbl.User.SaveFCMToken();
                 }
                 else
                 {
                     // A non-empty reply from the server check means failure and sends the user to
                     // Login.
-                    sw = true;
+                    showLogin = true;
                 }
             }
-            if (sw)
+            if (showLogin)
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {

@@ -37,7 +37,7 @@ public partial class Login : ContentPage
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="args"></param>
-    private async void SiginClicked(object sender, EventArgs args)
+    private async void SignInClicked(object sender, EventArgs args)
     {
         var loadingPopup = new SpinnerPopup(string.Empty);
         string strLb = "";
@@ -61,7 +61,7 @@ public partial class Login : ContentPage
             if (string.IsNullOrEmpty(strRsp))
             {
                 strLb = await Gbl.User.Save();
-                await Gbl.User.SaveFMCToken();
+                await Gbl.User.SaveFCMToken();
                 // Save returns a numeric string on success; only then are fee settings saved. Each
                 // later call overwrites strLb, so the final alert shows the CheckSvrVer result.
                 if (AppMod.IsNumeric(strLb))// Ok save.
@@ -76,7 +76,7 @@ public partial class Login : ContentPage
         }
         catch (Exception ex) 
         {
-            Gbl.FileLogError("Login.SiginClicked:" + ex.Message);    
+            Gbl.FileLogError("Login.SignInClicked:" + ex.Message);    
         }
         finally
         {            

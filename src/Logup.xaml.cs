@@ -37,7 +37,7 @@ public partial class Logup : ContentPage
 	private async void RegisterClicked(object sender, EventArgs args)
 	{
 		string resp = "";
-		bool sw = false;
+		bool registered = false;
 		var loadingPopup = new AppViews.SpinnerPopup(string.Empty);
 
 		try
@@ -67,7 +67,7 @@ public partial class Logup : ContentPage
 			// message.
 			if (Microsoft.VisualBasic.Information.IsNumeric(resp))
 			{
-				sw = true;
+				registered = true;
 				resp = "Usuario registrado # " + resp + ", espere mensajes para iniciar sesión.";
 			}
 		}
@@ -83,7 +83,7 @@ public partial class Logup : ContentPage
 			// Runs on every path, so after an exception the alert is empty and the rider stays
 			// here.
 			await DisplayAlert("Obtevan", resp, "OK");
-			if (sw)
+			if (registered)
 			{
 				await Navigation.PushAsync(new Login());
 			}

@@ -144,22 +144,22 @@ public partial class ProfilePage : ContentPage
                 if ((bool)await this.ShowPopupAsync(p))
                 {
                     btnSave.IsEnabled = false;
-                    AppUserModel x = new AppUserModel();
-                    x.IDNumber = txtCC.Text.Trim().ToUpper();
-                    x.FirstName = txtFirstName.Text.Trim().ToUpper();
-                    x.LastName = txtLastName.Text.Trim().ToUpper();
-                    x.Address1 = txtAddress.Text.Trim().ToUpper();
-                    x.Phone1 = txtPhone.Text.Trim().ToUpper();
-                    x.Email = txtEmail.Text.Trim().ToLower();
+                    AppUserModel edited = new AppUserModel();
+                    edited.IDNumber = txtCC.Text.Trim().ToUpper();
+                    edited.FirstName = txtFirstName.Text.Trim().ToUpper();
+                    edited.LastName = txtLastName.Text.Trim().ToUpper();
+                    edited.Address1 = txtAddress.Text.Trim().ToUpper();
+                    edited.Phone1 = txtPhone.Text.Trim().ToUpper();
+                    edited.Email = txtEmail.Text.Trim().ToLower();
 
                     // The shared model is updated before the server call. It keeps the new values
                     // even when the save is rejected or throws.
-                    Gbl.User.Model.IDNumber = x.IDNumber.StringFixChars();
-                    Gbl.User.Model.FirstName = x.FirstName.StringFixChars();
-                    Gbl.User.Model.LastName = x.LastName.StringFixChars();
-                    Gbl.User.Model.Address1 = x.Address1.StringFixChars();
-                    Gbl.User.Model.Phone1 = x.Phone1.StringFixChars();
-                    Gbl.User.Model.Email = x.Email.Trim().ToLower().Replace(" ", "");
+                    Gbl.User.Model.IDNumber = edited.IDNumber.StringFixChars();
+                    Gbl.User.Model.FirstName = edited.FirstName.StringFixChars();
+                    Gbl.User.Model.LastName = edited.LastName.StringFixChars();
+                    Gbl.User.Model.Address1 = edited.Address1.StringFixChars();
+                    Gbl.User.Model.Phone1 = edited.Phone1.StringFixChars();
+                    Gbl.User.Model.Email = edited.Email.Trim().ToLower().Replace(" ", "");
 
                     string result = await Gbl.User.SaveToServer();
                     // Only a numeric reply counts as success. Any other text is shown to the user

@@ -71,7 +71,7 @@ public class AppUserData
     /// Sends the stored push token only for a user with a positive Id; otherwise returns "" without
     /// a request. A missing preference sends an empty token.
     /// </summary>
-    public async Task<string> SaveFMCToken()
+    public async Task<string> SaveFCMToken()
     {
         string response = "";
         try
@@ -79,12 +79,12 @@ public class AppUserData
             if (Gbl.User.Model.Id > 0)
             {
                 string Token = await Gbl.GetCurToken();
-                string FMCToken = "";
+                string FCMToken = "";
                 if (Preferences.ContainsKey("DeviceToken"))
-                    FMCToken = Preferences.Get("DeviceToken", "");
+                    FCMToken = Preferences.Get("DeviceToken", "");
                 var formContent = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("Token", Token),
-                    new KeyValuePair<string, string>("FMCToken", FMCToken)
+                    new KeyValuePair<string, string>("FMCToken", FCMToken)
                 });
 
                 response = await HttpHelper.HttpPostRequest("User/SaveFMCToken", formContent);

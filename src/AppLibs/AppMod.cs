@@ -90,14 +90,13 @@ namespace CabClients.AppLibs
             }
         }
 
-        public static long TickToSeconds(long pSecs)
+        public static long SecondsToTicks(long pSecs)
         {
             long Result = 0;
             try
             {
-                // The name suggests the opposite, but this multiplies seconds into ticks: 2
-                // becomes 20,000,000. Very large inputs overflow silently, since the code is
-                // unchecked.
+                // Multiplies seconds into ticks: 2 becomes 20,000,000. Very large inputs overflow
+                // silently, since the code is unchecked.
                 Result = pSecs * TimeSpan.TicksPerSecond;
             }
             catch (Exception e)
@@ -151,14 +150,14 @@ namespace CabClients.AppLibs
                 {
                     Loc.Lat = Math.Round(location.Latitude, 8);
                     Loc.Lng = Math.Round(location.Longitude, 8);
-                    Placemark? placemarks = (await Geocoding.Default.GetPlacemarksAsync(Loc.Lat, Loc.Lng))?.FirstOrDefault();
-                    if (placemarks != null)
+                    Placemark? placemark = (await Geocoding.Default.GetPlacemarksAsync(Loc.Lat, Loc.Lng))?.FirstOrDefault();
+                    if (placemark != null)
                     {
                         // Empty placemark parts still leave their separators, so the address can
                         // contain stray spaces or commas.
-                        Loc.Address = placemarks.Thoroughfare + " " + placemarks.SubThoroughfare + ", " + placemarks.SubLocality + ", " + placemarks.Locality + ", " + placemarks.AdminArea;
-                        Loc.Locality = placemarks.Locality;
-                        Loc.AdminArea = placemarks.AdminArea;
+                        Loc.Address = placemark.Thoroughfare + " " + placemark.SubThoroughfare + ", " + placemark.SubLocality + ", " + placemark.Locality + ", " + placemark.AdminArea;
+                        Loc.Locality = placemark.Locality;
+                        Loc.AdminArea = placemark.AdminArea;
                     }
 
 
@@ -196,7 +195,7 @@ namespace CabClients.AppLibs
                     + "&key=" + key;
                 // A missing or unexpected member on the dynamic result throws at runtime. The
                 // catch below then returns whatever was filled in so far.
-                dynamic x = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await HttpHelper.HttpGetRequest(
+                dynamic reply = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await HttpHelper.HttpGetRequest(
                     AppConfigModel.UrlDirections,
                     "directions/json",
                     Params));
@@ -210,15 +209,15 @@ namespace CabClients.AppLibs
 
                 // Each leg overwrites the distance and duration fields, so only the last leg's
                 // figures remain. Steps from every leg are appended in order.
-                foreach (var routes in x.routes)
-                    foreach (var legs in routes.legs)
+                foreach (var route in reply.routes)
+                    foreach (var leg in route.legs)
                     {
-                        Result.DistanceText = legs.distance.text;
-                        Result.DistanceValue = legs.distance.value;
-                        Result.DurationText = legs.duration.text;
-                        Result.DurationValue = legs.duration.value;
+                        Result.DistanceText = leg.distance.text;
+                        Result.DistanceValue = leg.distance.value;
+                        Result.DurationText = leg.duration.text;
+                        Result.DurationValue = leg.duration.value;
 
-                        foreach (var step in legs.steps)
+                        foreach (var step in leg.steps)
                         {
                             TripStopListViewItem tl = new TripStopListViewItem()
                             {

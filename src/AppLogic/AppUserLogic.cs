@@ -49,6 +49,6 @@ namespace CabClients.AppLogic
         /// <summary>
         /// Sends the push token that FirebaseService stored to the server, for the logged rider.
         /// </summary>
-        public Task<string> SaveFMCToken() => data.SaveFMCToken();
+        public Task<string> SaveFCMToken() => data.SaveFCMToken();
     }
 }

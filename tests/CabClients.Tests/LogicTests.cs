@@ -59,7 +59,7 @@ public class LogicTests(AppFixture app)
         Assert.Equal(100m, Gbl.RoundCeiling(12.1m, 100));
         Assert.Equal(1250m, Gbl.RoundCeiling(1200.2m, 50));
         Assert.Equal("CL. 72 KRA. 45 AV. 3 DIAG. 2 TRANS. 1", Gbl.FixAddressShort("CALLE 72 CARRERA 45 AVENIDA 3 DIAGONAL 2 TRANSVERSAL 1"));
-        Assert.Equal(20_000_000, AppMod.TickToSeconds(2));
+        Assert.Equal(20_000_000, AppMod.SecondsToTicks(2));
 
         var trip = new AppTripModel { id = 5_000_000_000, OfficeId = 2 };
         var fees = new AppFeesModel { id = 7 };

@@ -38,7 +38,7 @@ namespace Obtevan.AppViews
                     player.Play();
 
                     var trip = (TripListViewItem)e;
-                    string ll = $"# {System.Environment.NewLine}" +
+                    string text = $"# {System.Environment.NewLine}" +
                             $"{trip.Id} " +
                             $"{trip.PriceTotal}{System.Environment.NewLine}" +
                             $"{trip.Status}{System.Environment.NewLine}" +
@@ -48,7 +48,7 @@ namespace Obtevan.AppViews
                             $"{trip.ContactName}{System.Environment.NewLine}" +
                             $"";
 
-                    var result = await Application.Current.MainPage.ShowPopupAsync(new TextViewPopup(ll));
+                    var result = await Application.Current.MainPage.ShowPopupAsync(new TextViewPopup(text));
                 }
                 catch (Exception) { }
             });
@@ -60,8 +60,8 @@ namespace Obtevan.AppViews
                 try
                 {
                     var trip = (TripListViewItem)e;
-                    var ppc = new ConfirmPopup("Desea Cancelar El Servicio?");
-                    var result = await Application.Current.MainPage.ShowPopupAsync(ppc);
+                    var confirm = new ConfirmPopup("Desea Cancelar El Servicio?");
+                    var result = await Application.Current.MainPage.ShowPopupAsync(confirm);
                     if ((bool)result)
                     {
                         await Gbl.Trip.HttpCancelTrip(trip.Id);
