@@ -27,7 +27,7 @@ public partial class AppShell : Shell
         }
         catch (Exception exc)
         {
-            CabClients.AppModel.Gbl.FileLogError($"AppShell.AppShell:" + exc.Message);
+            Gbl.FileLogError("AppShell.AppShell:" + exc.Message);
         }
     }
 
@@ -71,7 +71,7 @@ public partial class AppShell : Shell
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    await Navigation.PushAsync(new CabClients.Login());
+                    await Navigation.PushAsync(new Login());
                 });
             }
         }

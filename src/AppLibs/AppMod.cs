@@ -195,7 +195,7 @@ namespace CabClients.AppLibs
                     + "&key=" + key;
                 // A missing or unexpected member on the dynamic result throws at runtime. The
                 // catch below then returns whatever was filled in so far.
-                dynamic reply = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await HttpHelper.HttpGetRequest(
+                dynamic reply = JsonConvert.DeserializeObject<dynamic>(await HttpHelper.HttpGetRequest(
                     AppConfigModel.UrlDirections,
                     "directions/json",
                     Params));

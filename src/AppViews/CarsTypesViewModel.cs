@@ -1,5 +1,7 @@
 using CabClients;
+using CabClients.AppModel;
 using Plugin.Maui.Audio;
+using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Controls;
@@ -9,21 +11,21 @@ namespace CabClients.AppViews
 {
     public class CarsTypesViewModel
     {
-        public ICommand ShowAddress { get; set; }
+        public ICommand ShowCarType { get; set; }
 
-        public System.Collections.ObjectModel.ObservableCollection<CabClients.AppModel.CarsTypesListViewItem> CarsTypes = new System.Collections.ObjectModel.ObservableCollection<CabClients.AppModel.CarsTypesListViewItem>();
+        public ObservableCollection<CarsTypesListViewItem> CarsTypes = new ObservableCollection<CarsTypesListViewItem>();
         public CarsTypesViewModel()
         {
-            ShowAddress = new Command(async (object item) =>
+            ShowCarType = new Command(async (object item) =>
             {
-                // A null or wrong-typed parameter makes place null and the next line throws inside
+                // A null or wrong-typed parameter makes carType null and the next line throws inside
                 // the command.
-                CabClients.AppModel.CarsTypesListViewItem place = item as CabClients.AppModel.CarsTypesListViewItem;
+                CarsTypesListViewItem carType = item as CarsTypesListViewItem;
 
-                TextViewPopup popup = new TextViewPopup(place.Description,place.IconUrl);
+                TextViewPopup popup = new TextViewPopup(carType.Description,carType.IconUrl);
                 // Shown over the application's main page rather than a specific page, so it works
                 // from any list cell.
-                var result = await CommunityToolkit.Maui.Views.PopupExtensions.ShowPopupAsync<TextViewPopup>(Microsoft.Maui.Controls.Application.Current.MainPage ,popup);
+                var result = await Application.Current.MainPage.ShowPopupAsync(popup);
 
             });
 
