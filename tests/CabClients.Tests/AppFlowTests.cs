@@ -7,7 +7,7 @@ using Device = DeviceStandIn.Device;
 namespace CabClients.Tests;
 
 [Collection("app")]
-public class JobTests(AppFixture app)
+public class AppFlowTests(AppFixture app)
 {
     Device D => app.Device;
 

@@ -5,7 +5,7 @@ using Microsoft.Maui.Storage;
 namespace CabClients.Tests;
 
 [Collection("app")]
-public class MendTests(AppFixture app)
+public class LogAndDirectionsTests(AppFixture app)
 {
     [Fact]
     public void FileLogKeepsEveryMessageOnALineOfItsOwn()
